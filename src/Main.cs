@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -8,8 +7,8 @@ using Melkhior.Helper;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Microsoft.Xna.Framework.Media;
 using Melkhior.Objects;
+using MainMenu = Melkhior.Modules.MainMenu;
 
 namespace Melkhior
 {
