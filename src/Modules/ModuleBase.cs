@@ -69,7 +69,6 @@ namespace Melkhior.Modules
         /// </summary>
         public void SetTimeMode(TimingMode mode)
         {
-            GameBase.IsFixedTimeStep = true;
             GameBase.TargetElapsedTime = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
         }
 

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Design;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Microsoft.Xna.Framework.Graphics;
@@ -152,22 +153,45 @@ namespace Microsoft.Xna.Framework
     {
         private readonly Stopwatch _clock = new Stopwatch();
         private TimeSpan _total;
+        private TimeSpan _nextFrame;
+        private bool _closed;
 
         public GameWindow Window { get; } = new GameWindow();
         public GraphicsDevice GraphicsDevice { get; } = new GraphicsDevice();
         public IServiceProvider Services { get; } = new ServiceContainer();
-        public bool IsFixedTimeStep { get; set; } = true;
         public TimeSpan TargetElapsedTime { get; set; } = TimeSpan.FromTicks(166667);
 
+        /// <summary>
+        /// Runs a frame of Update and Draw every TargetElapsedTime until the window closes; time
+        /// lost beyond one frame is dropped, not caught up.
+        /// </summary>
         public void Run()
         {
             Initialize();
-            var timer = new Timer { Interval = Math.Max(1, (int)TargetElapsedTime.TotalMilliseconds) };
-            timer.Tick += (s, e) => Tick();
-            Window.Form.FormClosed += (s, e) => timer.Stop();
+            Window.Form.FormClosed += (s, e) => _closed = true;
+            Window.Form.Show();
             _clock.Start();
-            timer.Start();
-            Application.Run(Window.Form);
+            while (!_closed)
+            {
+                Application.DoEvents();
+                if (_clock.Elapsed < _nextFrame)
+                {
+                    Thread.Sleep(1);
+                    continue;
+                }
+                _nextFrame += TargetElapsedTime;
+                if (_nextFrame < _clock.Elapsed)
+                {
+                    ResetElapsedTime();
+                }
+                _total += TargetElapsedTime;
+                var gameTime = new GameTime(_total, TargetElapsedTime);
+                Update(gameTime);
+                if (!_closed)
+                {
+                    Draw(gameTime);
+                }
+            }
         }
 
         public void Exit()
@@ -177,20 +201,7 @@ namespace Microsoft.Xna.Framework
 
         public void ResetElapsedTime()
         {
-            _clock.Restart();
-        }
-
-        private void Tick()
-        {
-            var elapsed = IsFixedTimeStep ? TargetElapsedTime : _clock.Elapsed;
-            _clock.Restart();
-            _total += elapsed;
-            var gameTime = new GameTime(_total, elapsed);
-            Update(gameTime);
-            if (!Window.Form.IsDisposed)
-            {
-                Draw(gameTime);
-            }
+            _nextFrame = _clock.Elapsed;
         }
 
         protected virtual void Initialize()
