@@ -87,13 +87,11 @@ namespace Microsoft.Xna.Framework
 
     public class GameTime
     {
-        public TimeSpan TotalGameTime { get; }
         public TimeSpan ElapsedGameTime { get; }
         public bool IsRunningSlowly { get; }
 
-        public GameTime(TimeSpan totalGameTime, TimeSpan elapsedGameTime)
+        public GameTime(TimeSpan elapsedGameTime)
         {
-            TotalGameTime = totalGameTime;
             ElapsedGameTime = elapsedGameTime;
         }
     }
@@ -152,7 +150,6 @@ namespace Microsoft.Xna.Framework
     public class Game : IDisposable
     {
         private readonly Stopwatch _clock = new Stopwatch();
-        private TimeSpan _total;
         private TimeSpan _nextFrame;
         private bool _closed;
 
@@ -184,8 +181,7 @@ namespace Microsoft.Xna.Framework
                 {
                     ResetElapsedTime();
                 }
-                _total += TargetElapsedTime;
-                var gameTime = new GameTime(_total, TargetElapsedTime);
+                var gameTime = new GameTime(TargetElapsedTime);
                 Update(gameTime);
                 if (!_closed)
                 {
@@ -389,12 +385,10 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class Texture2D
     {
-        public int Width { get; }
         public int Height { get; }
 
         public Texture2D(GraphicsDevice graphicsDevice, int width, int height)
         {
-            Width = width;
             Height = height;
         }
 
@@ -452,11 +446,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public void SetValue(int value)
         {
             _value = value;
-        }
-
-        public int GetValueInt32()
-        {
-            return (int)_value;
         }
     }
 
@@ -565,16 +554,16 @@ namespace Microsoft.Xna.Framework.Content
     /// </summary>
     public class ContentManager
     {
-        public string RootDirectory { get; set; }
+        private readonly string _rootDirectory;
 
         public ContentManager(IServiceProvider serviceProvider, string rootDirectory)
         {
-            RootDirectory = rootDirectory;
+            _rootDirectory = rootDirectory;
         }
 
         public T Load<T>(string assetName)
         {
-            var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, RootDirectory, assetName);
+            var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _rootDirectory, assetName);
             object asset = null;
             if (typeof(T) == typeof(Effect))
             {

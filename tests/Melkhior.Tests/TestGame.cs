@@ -20,7 +20,7 @@ namespace Melkhior.Tests
     /// </summary>
     public class TestGame : Main
     {
-        private static readonly GameTime _frameTime = new GameTime(TimeSpan.Zero, TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60));
+        private static readonly GameTime _frameTime = new GameTime(TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60));
         private static TestGame _game;
 
         public ModuleBase FirstModule { get; private set; }

@@ -99,11 +99,11 @@ namespace Melkhior.Tests
 
             // The menu draws with the palette pass: the palette's row of the lookup.
             var parameters = GraphicsManager.EffectPaletteSwap.Parameters;
-            Assert.Equal(2, parameters["palette_index"].GetValueInt32());
-            Assert.Equal(10, parameters["palette_count"].GetValueInt32());
+            Assert.Equal(2, TestGame.Private(parameters["palette_index"], "_value"));
+            Assert.Equal(10, TestGame.Private(parameters["palette_count"], "_value"));
             ConfigHelper.Palette = ConfigHelper.GamePaletteType.Atari2600;
             game.Frames(1);
-            Assert.Equal(2, parameters["palette_index"].GetValueInt32());
+            Assert.Equal(2, TestGame.Private(parameters["palette_index"], "_value"));
 
             Main.DrawShake = 12;
             game.Frames(12);
