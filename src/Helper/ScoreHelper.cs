@@ -150,8 +150,10 @@ namespace Melkhior.Helper
 				stream.Flush();
 				stream.Close();
 
-				var reader = new StreamReader(request.GetResponse().GetResponseStream());
-				returnResult.ParseReponseString(reader.ReadToEnd());
+				using (var reader = new StreamReader(request.GetResponse().GetResponseStream()))
+				{
+					returnResult.ParseReponseString(reader.ReadToEnd());
+				}
 			}
 			catch (Exception ex)
 			{
@@ -192,8 +194,10 @@ namespace Melkhior.Helper
 				stream.Flush();
 				stream.Close();
 
-				var reader = new StreamReader(request.GetResponse().GetResponseStream());
-				returnResult.ParseReponseString(reader.ReadToEnd());
+				using (var reader = new StreamReader(request.GetResponse().GetResponseStream()))
+				{
+					returnResult.ParseReponseString(reader.ReadToEnd());
+				}
 			}
 			catch (Exception ex)
 			{

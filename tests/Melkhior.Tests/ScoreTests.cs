@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Melkhior.Helper;
@@ -44,13 +45,17 @@ namespace Melkhior.Tests
                     game.Type(Keys.A, (Keys)'N', Keys.D9, Keys.Back, (Keys)'N', Keys.A, Keys.Enter);
                     var table = (ScoreList)TestGame.Private(game.Module, "_scores");
                     game.Press(Keys.Escape);
+                    Assert.IsType<MainMenu>(game.Module);
+                    ScoreHelper.Reset("1", "000002");
+                    game.Go(ModuleBase.Modules.SubmitScore);
+                    game.Type((Keys)'B', (Keys)'O', (Keys)'B', Keys.Enter);
 
                     var score = Assert.Single(table);
                     Assert.Equal("ANNA", score.Name);
                     Assert.Equal(1, score.Position);
                     Assert.Equal("00h 00m 12s", score.Score1);
                     Assert.Equal(1, score.Score2);
-                    Assert.IsType<MainMenu>(game.Module);
+                    Assert.Equal(new[] { "ANNA", "BOB" }, ((ScoreList)TestGame.Private(game.Module, "_scores")).Select(s => s.Name));
                 }
                 finally
                 {
