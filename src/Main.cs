@@ -218,7 +218,7 @@ namespace Melkhior
             SamplerState sampleState = SamplerState.PointClamp;
             if (ConfigHelper.DrawSmooth)
             {
-                sampleState = SamplerState.LinearWrap;
+                sampleState = SamplerState.LinearClamp;
             }
 
             // The tear images are drawn into the module's back buffer, which is still the render

@@ -766,8 +766,8 @@ namespace Melkhior.Helper
                     InitialiseVideoMode(_window.ClientBounds.Width, _window.ClientBounds.Height, ConfigHelper.VideoModeType.Windowed, false, false);
                     RefreshPageFlipRectangles();
                 }
-                ConfigHelper.WindowLeft = _window.ClientBounds.Left;
-                ConfigHelper.WindowTop = _window.ClientBounds.Top;
+                ConfigHelper.WindowLeft = _window.Position.X;
+                ConfigHelper.WindowTop = _window.Position.Y;
             }
             if(ConfigHelper.VideoMode == ConfigHelper.VideoModeType.RealFullScreen)
             {

@@ -163,7 +163,7 @@ namespace Melkhior.Helper
 		{
 			var complete = false;
 			// Each call removes a fiftieth of the current volume, so the fade always takes about
-			// 50 calls: at volume 80 each step is 1.6 and 100 is passed after 63 calls.
+			// 50 calls: at volume 80 each step is 1.6 and the song is silent after 50 calls.
 			var perStep = _musicVolume / 50.0f;
 
 			// At volume zero there is nothing to fade, so the first call finishes the fade.
@@ -172,19 +172,17 @@ namespace Melkhior.Helper
 				perStep = 100;
 			}
 
-			if (_musicFader < 100)
+			if (_musicFader < _musicVolume)
 			{
 				_musicFader += perStep;
 
-				if (_musicFader >= 100)
+				if (_musicFader >= _musicVolume)
 				{
 					StopSong();
 					complete = true;
 				}
 				else
 				{
-					// The fader counts toward 100 whatever the volume, so a quiet song reaches
-					// zero volume before the fader completes and stays silent until then.
 					var volume = _musicVolume - _musicFader;
 					if (volume < 0)
 					{
@@ -211,7 +209,7 @@ namespace Melkhior.Helper
 		}
 
 		/// <summary>
-		/// Must be called before a new fade starts; otherwise the fader stays at 100 and the next
+		/// Must be called before a new fade starts; otherwise the fader stays at the volume and the next
 		/// fade stops the song on the first call.
 		/// </summary>
 		public static void ClearSongFade()

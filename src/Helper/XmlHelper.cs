@@ -113,7 +113,7 @@ namespace Melkhior.Helper
 		public static float GetFloat(string path, float defaultValue)
 		{
 			// Parsed with the invariant culture, so data files must use '.' as the decimal point.
-			return float.Parse(GetString(path, defaultValue.ToString()), CultureInfo.InvariantCulture);
+			return float.Parse(GetString(path, defaultValue.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture);
 		}
 
 		public static Point2 GetPoint2(string path, string defaultValue)

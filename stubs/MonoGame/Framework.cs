@@ -338,7 +338,7 @@ namespace Microsoft.Xna.Framework.Graphics
     public class SamplerState
     {
         public static readonly SamplerState PointClamp = new SamplerState();
-        public static readonly SamplerState LinearWrap = new SamplerState();
+        public static readonly SamplerState LinearClamp = new SamplerState();
     }
 
     public class DepthStencilState

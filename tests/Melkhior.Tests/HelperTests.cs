@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -67,7 +68,7 @@ namespace Melkhior.Tests
             {
                 calls++;
             }
-            Assert.Equal(100, calls);
+            Assert.Equal(50, calls);
             Assert.Equal(Music.None, MusicManager.CurrentSongType);
 
             MusicManager.ClearSongFade();
@@ -145,6 +146,10 @@ namespace Melkhior.Tests
             Assert.Equal(7, XmlHelper.GetInt("Count", 0));
             Assert.Equal(new[] { 1, 2, 3 }, XmlHelper.GetIntArray("Three", string.Empty));
             Assert.Equal(1.5f, XmlHelper.GetFloat("Scale", 0f));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            Assert.Equal(0.5f, XmlHelper.GetFloat("Missing", 0.5f));
+            CultureInfo.CurrentCulture = culture;
             Assert.Equal(RoomStyle.Caves, XmlHelper.GetEnum("@Style", typeof(RoomStyle), "None"));
             Assert.Equal(2, XmlHelper.GetPoint2("Two", string.Empty).Y);
             Assert.Equal(3, XmlHelper.GetPoint3("Three", string.Empty).Z);
